@@ -170,10 +170,8 @@ namespace Structures
             {
                 File.Delete(fileName);
                 fs = File.OpenWrite(fileName);
-                // ContentBackgroundInfo is not among the extra types here, even though the class
-                // attribute declares it.
                 XmlSerializer serializer = new XmlSerializer(this.Contents.GetType(),
-                    new Type[] {typeof(ContentCaptureInfo), typeof(ContentMovieInfo), typeof(ContentRssInfo) });
+                    new Type[] {typeof(ContentCaptureInfo), typeof(ContentMovieInfo), typeof(ContentRssInfo), typeof(ContentBackgroundInfo) });
 
                 serializer.Serialize(fs, this.Contents);
             }
@@ -194,7 +192,7 @@ namespace Structures
             {
                 fs = File.OpenRead(fileName);
                 XmlSerializer serializer = new XmlSerializer(this.Contents.GetType(), 
-                    new Type[] {typeof(ContentCaptureInfo), typeof(ContentMovieInfo), typeof(ContentRssInfo) });
+                    new Type[] {typeof(ContentCaptureInfo), typeof(ContentMovieInfo), typeof(ContentRssInfo), typeof(ContentBackgroundInfo) });
 
                 List<ContentInfo> tmpContent = (List<ContentInfo>)serializer.Deserialize(XmlReader.Create(fs, new XmlReaderSettings { XmlResolver = null }));
                 // An empty file is accepted for any layer. Otherwise only the first item's type is

@@ -23,9 +23,7 @@ namespace WpfClient
                     // Built once and cached in a static field, so every instance shares it; the
                     // path always ends in a backslash, so a bare file name can be appended.
                     string parh = Assembly.GetExecutingAssembly().Location;
-                    // Cuts at the last backslash, so a program location without one makes
-                    // Substring throw.
-                    string dir = parh.Substring(0, parh.LastIndexOf('\\'));
+                    string dir = Path.GetDirectoryName(parh);
                     transitionsPath = dir + @"\Transitions\";
                 }
 
