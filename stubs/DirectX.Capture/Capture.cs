@@ -1,7 +1,10 @@
 // Stand-in for the DirectX.Capture library, which can't be had here. Capture holds the devices it
-// is opened on and captures nothing: it finds no sources and no tuner on them.
+// is opened on and the settings it is given, and captures nothing: it finds no sources and no
+// tuner on the devices, and its preview window stays empty.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
 using DShowNET;
 
 namespace DirectX.Capture
@@ -40,6 +43,19 @@ namespace DirectX.Capture
         public Tuner Tuner;
         public VideoCapabilities VideoCaps { get; private set; }
         public AudioCapabilities AudioCaps { get; private set; }
+
+        public Size FrameSize;
+        public double FrameRate;
+        public Source VideoSource;
+        public Source AudioSource;
+        public int AudioChannels;
+        public int AudioSamplingRate;
+        public int AudioSampleSize;
+        public Control PreviewWindow;
+
+        public void Stop()
+        {
+        }
 
         public void Dispose()
         {
