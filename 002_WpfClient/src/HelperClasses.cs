@@ -201,7 +201,7 @@ namespace WpfClient
 
                         bool success = false;
 
-                        for (int i = 1; i < fileName.Length; i++)
+                        for (int i = 0; i < fileName.Length; i++)
                         {
                             if (fileName[i] != hash[i])
                             {

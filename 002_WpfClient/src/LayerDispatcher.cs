@@ -238,7 +238,7 @@ namespace WpfClient
 
              GetNextPlayingContent();
 
-             if(NextPlaying.ContentInfo != null && NextPlaying.ContentMovieInfo.MovieType == MovieTypes.Web 
+             if(NextPlaying.ContentInfo != null && NextPlaying.ContentMovieInfo.MovieType == MovieTypes.WebLink 
                  && !NextPlaying.ContentMovieInfo.FileName.StartsWith("template"))
                  ((DispatcherObject)Panel).Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => 
                      {

@@ -11,11 +11,9 @@ using TemplateSystem;
 using WPFInterop.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Forms;
-using WPFMediaKit.DirectShow.Controls;
 using Color = System.Windows.Media.Color;
 using Timer = System.Windows.Forms.Timer;
 using Structures;
-using TemplateSystem.TemplateObjects.Base.Interfaces;
 using System.Drawing;
 
 namespace WpfClient
@@ -155,10 +153,10 @@ namespace WpfClient
                             else
                                 cacheEntry.MediaContent = content = TemplateHelpers.CreateImage(ClientStatics.UploadPath + entry.HashFileName, entry.KeepAspect ? Stretch.Uniform : Stretch.Fill, panel.Dispatcher);
                             break;
-                        case MovieTypes.Movie:
+                        case MovieTypes.Video:
                             cacheEntry.MediaContent = content = TemplateHelpers.CreateMovie(ClientStatics.UploadPath + entry.HashFileName, entry.KeepAspect ? Stretch.Uniform : Stretch.Fill, panel.Dispatcher);
                             break;
-                        case MovieTypes.Weblink:
+                        case MovieTypes.WebLink:
                             if (entry.FileName.StartsWith("template://"))
                                 content = CreateTemplated(cacheEntry);
                             else

@@ -99,7 +99,7 @@ namespace WpfClient {
             ClientStatics.clientSynchroInfo.logMonitorStatus.Save();
             ClientStatics.logMonitorStatus = new LogMonitorStatus();
             // Records that the screen is enabled before monitoring starts.
-            ClientStatics.logMonitorStatus.LogEvent(Status.Enabled);
+            ClientStatics.logMonitorStatus.LogEvent(Status.ClientOn);
             ClientStatics.logMonitorStatus.Start();
         }
 
@@ -224,7 +224,7 @@ namespace WpfClient {
                 ClientStatics.LoadSsi();
                 ClientStatics.PlayerWindow = this;
                 InitTransitionsConfig();
-                Template.LoadTemplatesAssemblies();
+                TemplateSystem.Template.LoadTemplatesAssemblies();
                 InitLayers();
                 CheckCommonIntegrity();
                 SecondProtection sp = new SecondProtection();
@@ -261,7 +261,7 @@ namespace WpfClient {
                     case ContentTypes.Movie:
                         dispatcher = new MovieLayerDispatcher(layer);
                         break;
-                    case ContentTypes.XmlFeed:
+                    case ContentTypes.RSS:
                         dispatcher = new RssLayerDispatcher(layer);
                         break;
                     case ContentTypes.Capture:
@@ -326,14 +326,14 @@ namespace WpfClient {
         }
 
         /// <summary>
-        /// Monitoring is stopped before Disabled is logged, so that event is the last one recorded.
+        /// Monitoring is stopped before ClientOff is logged, so that event is the last one recorded.
         /// The small files written here are merged in on the next start. Exit also ends the
         /// receiver and dispatcher threads that are still running.
         /// </summary>
         private void Window_Closed(object sender, EventArgs e) {
             FilesReceiver.Stop();
             ClientStatics.logMonitorStatus.Stop();
-            ClientStatics.logMonitorStatus.LogEvent(Status.Disabled);
+            ClientStatics.logMonitorStatus.LogEvent(Status.ClientOff);
             ClientStatics.logMonitorStatus.SaveSmall();
             ClientStatics.logContentPlayed.SaveSmall();
             ClientStatics.logErrors.SaveSmall();

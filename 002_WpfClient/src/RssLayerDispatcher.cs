@@ -4,7 +4,7 @@ using Structures;
 using System;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Common;
+using System.Windows;
 using System.Windows.Threading;
 using TimeZoneInfo = Structures.TimeZoneInfo;
 
@@ -40,10 +40,11 @@ namespace WpfClient
                 CacheEntry ce = cache["empty"] as CacheEntry;
 
                 ce.ContentInfo = new ContentMovieInfo { 
-                    MovieType = MovieTypes.empty,
+                    MovieType = MovieTypes.Empty,
                     Duration = nextTime - DateTime.Now.TimeOfDay,
                 };
 
+                ce.Tag = nextTime;
                 NextPlaying = ce;
             }
             else
@@ -87,8 +88,8 @@ namespace WpfClient
 
             ce.Tag = timeZone.TimeTo;
 
-            if (back.RssPosition == RssPosition.vertical || 
-                (back.RssPosition == RssPosition.both && layer.Size.Height < 3 * rss[0].font.SizeInPoints))
+            if (back.RssPosition == RssPosition.Vertical || 
+                (back.RssPosition == RssPosition.Auto && layer.Size.Height < 3 * rss[0].font.SizeInPoints))
             {
                 StackPanel rssPanel = new StackPanel
                 {

@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using Structures;
 using System.Windows;
 using System.Windows.Threading;
-using Common;
 
 namespace WpfClient
 {

@@ -1,0 +1,8 @@
+namespace WpfClient
+{
+    using System.Windows;
+
+    public partial class App : Application
+    {
+    }
+}
