@@ -65,14 +65,14 @@ namespace Structures
                     ServerPass = pass;
                 }
             }
-            catch (Exception ex)
+            catch
             {
-                logErrors.Add("Cannot load server pack", ex);
             }
         }
 
         /// <summary>
-        /// Reads the upload address from the first line of webserver.pack beside the program.
+        /// Reads the upload address from the first line of webserver.pack beside the program. A
+        /// missing pack leaves it empty.
         /// </summary>
         public static void LoadWebServerPack()
         {
@@ -81,9 +81,8 @@ namespace Structures
                 using (StreamReader reader = new StreamReader(Path.Combine(Application.StartupPath, "webserver.pack")))
                     WebServerPath = reader.ReadLine().Trim();
             }
-            catch (Exception ex)
+            catch
             {
-                logErrors.Add("Cannot load web server pack", ex);
             }
         }
 
