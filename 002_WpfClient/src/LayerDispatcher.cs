@@ -115,6 +115,9 @@ namespace WpfClient
         {
             timer.Stop();
 
+            if (NextPlaying == PrevPlaying)
+                GetNextPlayingContent();
+
             ChangeContent();
         }
 
