@@ -103,9 +103,11 @@ namespace WpfClient
             {
                 if (listener.Pending())
                 {
+                    TcpClient client = null;
+                    Stream file = null;
                     try
                     {
-                        TcpClient client = listener.AcceptTcpClient();
+                        client = listener.AcceptTcpClient();
 
                         NetworkStream stream = client.GetStream();
 
@@ -180,11 +182,13 @@ namespace WpfClient
 
                         File.Delete(ClientStatics.UploadPath + "_" + sFileName);
 
-                        Stream file = File.OpenWrite(ClientStatics.UploadPath + "_" + sFileName);
+                        file = File.OpenWrite(ClientStatics.UploadPath + "_" + sFileName);
 
                         while (size > 0)
                         {
                             read = stream.Read(buffer, 0, size > 256 ? 256 : size);
+                            if (read == 0)
+                                break;
                             size -= read;
                             file.Write(buffer, 0, read);
                         }
@@ -236,10 +240,20 @@ namespace WpfClient
                     {
                         CommonStatics.logErrors.Add("Files Receiver", ex);
                     }
+                    finally
+                    {
+                        if (file != null)
+                            file.Close();
+
+                        if (client != null)
+                            client.Close();
+                    }
                 }
 
                 Thread.Sleep(10);
             }
+
+            listener.Stop();
         }
 
         bool work;
