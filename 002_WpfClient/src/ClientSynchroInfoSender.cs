@@ -25,6 +25,8 @@ namespace WpfClient
             {
                 SendToWebServer(3);
             }
+
+            File.Delete(tempFileName);
         }
 
         public void SendToWebServer(int retries)
@@ -57,10 +59,12 @@ namespace WpfClient
 
         public bool SendDirectly()
         {
+            Stream fileStream = null;
+            TcpClient link = null;
             try
             {
 
-                Stream fileStream = File.OpenRead(tempFileName);
+                fileStream = File.OpenRead(tempFileName);
 
                 long size = fileStream.Length;
                 if (size > int.MaxValue)
@@ -76,7 +80,7 @@ namespace WpfClient
                 fileStream.Close();
                 fileStream = File.OpenRead(tempFileName);
 
-                TcpClient link = new TcpClient(CommonStatics.ServerIp, 333);
+                link = new TcpClient(CommonStatics.ServerIp, 333);
                 Stream networkStream = link.GetStream();
 
                 networkStream.WriteByte((byte)CommonStatics.ServerPass.Length);
@@ -111,8 +115,6 @@ namespace WpfClient
 
                 networkStream.Close();
 
-                File.Delete(tempFileName);
-
                 if (response != (byte)0)
                 {
                     return false;
@@ -121,6 +123,14 @@ namespace WpfClient
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (fileStream != null)
+                    fileStream.Close();
+
+                if (link != null)
+                    link.Close();
             }
             return true;
         }
