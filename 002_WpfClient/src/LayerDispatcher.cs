@@ -187,7 +187,7 @@ namespace WpfClient
 
          protected virtual object GetEmptyContent()
          {
-            return cache["empty"];
+            return ((CacheEntry)cache["empty"]).Content;
          }
 
          protected virtual void ChangeToEmptyContent()
@@ -241,7 +241,7 @@ namespace WpfClient
 
              GetNextPlayingContent();
 
-             if(NextPlaying.ContentInfo != null && NextPlaying.ContentMovieInfo.MovieType == MovieTypes.WebLink 
+             if(NextPlaying != null && NextPlaying.ContentMovieInfo != null && NextPlaying.ContentMovieInfo.MovieType == MovieTypes.WebLink 
                  && !NextPlaying.ContentMovieInfo.FileName.StartsWith("template"))
                  ((DispatcherObject)Panel).Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => 
                      {

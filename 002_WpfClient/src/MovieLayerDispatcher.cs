@@ -28,9 +28,9 @@ namespace WpfClient
         protected class CacheEntryState
         {
             /// <summary>
-            /// all non-cached entries of all layers.
+            /// all non-cached entries of this layer.
             /// </summary>
-            public static List<KeyValuePair<Structures.TimeZoneInfo, ContentMovieInfo>> NonCachedEntries;
+            public List<KeyValuePair<Structures.TimeZoneInfo, ContentMovieInfo>> NonCachedEntries;
             public ManualResetEvent ManualResetEvent { get; set; }
 
             public ContentMovieInfo PlaylistEntry { get; set; }
@@ -96,9 +96,8 @@ namespace WpfClient
         protected override void CacheEntries()
         {
             var events = new List<ManualResetEvent>();
-            // The list is static and shared by all layers. Because it is reset here, a second
-            // layer caching at the same time would lose the first layer's failures.
-            CacheEntryState.NonCachedEntries = new List<KeyValuePair<Structures.TimeZoneInfo, ContentMovieInfo>>();
+            // Each layer collects its own failures, so layers caching at the same time keep theirs.
+            var nonCachedEntries = new List<KeyValuePair<Structures.TimeZoneInfo, ContentMovieInfo>>();
             CacheEntryState cacheState;
             foreach (var timezone in playinfos.TimeZoneInfos)
             {
@@ -108,7 +107,7 @@ namespace WpfClient
                     {
                         // A cast to ContentMovieInfo that fails throws before any event is added,
                         // so only a log entry results and no wait is left hanging.
-                        cacheState = new CacheEntryState { PlaylistEntry = (ContentMovieInfo)item, ManualResetEvent = new ManualResetEvent(false), TimeZone = timezone };
+                        cacheState = new CacheEntryState { PlaylistEntry = (ContentMovieInfo)item, ManualResetEvent = new ManualResetEvent(false), TimeZone = timezone, NonCachedEntries = nonCachedEntries };
                         events.Add(cacheState.ManualResetEvent);
                         ThreadPool.QueueUserWorkItem(new WaitCallback(CachePlaylistEntry), cacheState);
                     }
@@ -123,10 +122,13 @@ namespace WpfClient
             // Every entry is awaited, whether it succeeded or failed, because CachePlaylistEntry
             // always sets its event in finally.
             foreach (var mre in events)
+            {
                 mre.WaitOne();
+                mre.Close();
+            }
             // Failed entries are removed only after all workers have finished, so no timezone's
             // Contents changes while it is being read.
-            foreach (var nonCachedEntry in CacheEntryState.NonCachedEntries)
+            foreach (var nonCachedEntry in nonCachedEntries)
                 playinfos.TimeZoneInfos.First(timeZone => timeZone == nonCachedEntry.Key).Contents.Remove(nonCachedEntry.Value);
             Thread.Sleep(3000);
         }
@@ -178,7 +180,8 @@ namespace WpfClient
 
                     // This line is reached only if building succeeded. An exception from any step
                     // above drops the entry from its slot.
-                    cache.Add(entry, cacheEntry);
+                    lock (cache.SyncRoot)
+                        cache.Add(entry, cacheEntry);
                }
                catch (Exception ex)
                {
