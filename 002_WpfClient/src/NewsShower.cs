@@ -93,18 +93,24 @@ namespace WpfClient
             if (PanelChildrenCount == 0)
                 InitItems();
 
+            stopped = false;
             timer.Start();
         }
 
         public void Stop()
         {
-            timer.Stop();
+            lock (timer)
+            {
+                stopped = true;
+                timer.Stop();
+            }
 
             Thread.Sleep(300);
 
             HideAll();
         }
 
+        protected bool stopped;
         protected int numDisplay = 10;
         protected DoubleAnimation showTextAnimation = new DoubleAnimation(1, new Duration(TimeSpan.FromSeconds(1)));
         protected DoubleAnimation hideTextAnimation = new DoubleAnimation(0, new Duration(TimeSpan.FromSeconds(1)));
@@ -124,7 +130,9 @@ namespace WpfClient
             timer.Stop();
 
             if (ChangeItem())
-                timer.Start();
+                lock (timer)
+                    if (!stopped)
+                        timer.Start();
         }
 
         protected void InitItems()
@@ -159,7 +167,8 @@ namespace WpfClient
             Point point =  (Point)panel.Dispatcher.Invoke(DispatcherPriority.Background, new Func<Point>(() 
                 => { return element.TransformToAncestor(panel).Transform(new Point(0, 0)); }));
             
-            return point.Y + element.ActualHeight < panel.ActualHeight;
+            return (bool)panel.Dispatcher.Invoke(DispatcherPriority.Background, new Func<bool>(()
+                => point.Y + element.ActualHeight < panel.ActualHeight));
         }
 
         protected bool ChangeItem()
