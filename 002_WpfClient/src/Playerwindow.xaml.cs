@@ -19,6 +19,7 @@ namespace WpfClient {
 
     public partial class Window1 : Window {
         private List<LayerDispatcher> dispatchers;
+        private readonly object layersLock = new object();
 
         private AllTransitions allTransitions;
 
@@ -123,7 +124,8 @@ namespace WpfClient {
         /// <summary>
         /// Raised on the files-receiver thread when a new schedule file arrives. Layers are only
         /// rebuilt when playImmediately is set. They are torn down before Ssi is swapped, so no
-        /// dispatcher runs against the new schedule.
+        /// dispatcher runs against the new schedule. Before the startup has built its layers, the
+        /// startup reads the new file itself.
         /// </summary>
         void FilesReceiver_SsiReceived(object sender, EventArgs e)
         {
@@ -133,9 +135,14 @@ namespace WpfClient {
             ssi.Load(ClientStatics.SsiPath);
             if (ssi.playImmediately)
             {
-                DeInitLayers();
-                ClientStatics.Ssi = ssi;
-                InitLayers();
+                lock (layersLock)
+                {
+                    if (dispatchers == null)
+                        return;
+                    DeInitLayers();
+                    ClientStatics.Ssi = ssi;
+                    InitLayers();
+                }
             }
         }
 
@@ -150,6 +157,8 @@ namespace WpfClient {
             foreach (string file in Directory.GetFiles(ClientStatics.UploadPath)) {
                 int i = file.LastIndexOf('\\');
                 int j = file.LastIndexOf('.');
+                if (j < i)
+                    j = file.Length;
                 string fileName = file.Substring(i + 1, j - i - 1);
                 if (fileName != "client")
                     ClientStatics.clientSynchroInfo.existingFiles.Add(fileName);
@@ -182,12 +191,14 @@ namespace WpfClient {
         }
 
         private void InitRestartTimer() {
-            System.Windows.Forms.Timer restartTimer = new System.Windows.Forms.Timer();
-            // Milliseconds left until 23:59:45 today, so the daily restart comes just before
+            // A thread-pool timer: this runs on the startup thread, which has no message loop.
+            System.Timers.Timer restartTimer = new System.Timers.Timer();
+            // Milliseconds left until the next 23:59:45, so the daily restart comes just before
             // midnight. For example, at 10:00:00 the interval is 13h59m45s, which is 50,385,000
-            // ms. Interval must be positive, so this relies on startup happening before 23:59:45.
-            restartTimer.Interval = (int)(new TimeSpan(0, 23, 59, 45) - DateTime.Now.TimeOfDay).TotalMilliseconds;
-            restartTimer.Tick += new EventHandler(restartTimer_Tick);
+            // ms; a start after 23:59:45 waits for the next day's.
+            double interval = (new TimeSpan(0, 23, 59, 45) - DateTime.Now.TimeOfDay).TotalMilliseconds;
+            restartTimer.Interval = interval > 0 ? interval : interval + TimeSpan.FromDays(1).TotalMilliseconds;
+            restartTimer.Elapsed += new System.Timers.ElapsedEventHandler(restartTimer_Tick);
             restartTimer.Start();
         }
 
@@ -221,11 +232,14 @@ namespace WpfClient {
                 CommonStatics.LoadWebServerPack();
                 InitClientSynchroInfo();
                 InitRestartTimer();
-                ClientStatics.LoadSsi();
-                ClientStatics.PlayerWindow = this;
-                InitTransitionsConfig();
-                TemplateSystem.Template.LoadTemplatesAssemblies();
-                InitLayers();
+                lock (layersLock)
+                {
+                    ClientStatics.LoadSsi();
+                    ClientStatics.PlayerWindow = this;
+                    InitTransitionsConfig();
+                    TemplateSystem.Template.LoadTemplatesAssemblies();
+                    InitLayers();
+                }
                 CheckCommonIntegrity();
                 SecondProtection sp = new SecondProtection();
                 sp.TestCertificate();
@@ -267,9 +281,9 @@ namespace WpfClient {
                     case ContentTypes.Capture:
                         dispatcher = new CaptureLayerDispatcher(layer);
                         break;
-                    // Any other content type still gets its panel added, but it has no dispatcher,
-                    // so DeInitLayers never removes that panel.
+                    // Any other content type has no dispatcher, so its panel is taken out again.
                     default:
+                        Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => PlayerGrid.Children.Remove(layerPanel)));
                         continue;
                 }
                 dispatchers.Add(dispatcher);
@@ -279,6 +293,8 @@ namespace WpfClient {
                 thread.Start();
             }
             // Brings the window back to focus 10 s after the layers start, then every 5 minutes.
+            if (focusTimer != null)
+                focusTimer.Dispose();
             focusTimer = new System.Threading.Timer((obj) => Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => ClientStatics.PlayerWindow.Focus())), null, 10 * 1000, 5 * 60 * 1000);
         }
 
