@@ -30,8 +30,9 @@ namespace WpfClient
                     {
                         info.rssUpdater = reader.Retrieve(info.Link);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        ClientStatics.logErrors.Add("RSS feed cannot be read: " + info.Link, ex);
                         info.rssUpdater = null;
                     }
                 }
