@@ -774,7 +774,7 @@ namespace Structures
                 if (finfo.FieldType.GetInterface("ICloneable", true) != null)
                 {
                     ICloneable co = (ICloneable)finfo.GetValue(this);
-                    finfo_clones[i].SetValue(cl, co.Clone());
+                    finfo_clones[i].SetValue(cl, co == null ? null : co.Clone());
                 }
                 else // use reflection-based copy
                 {
@@ -782,7 +782,7 @@ namespace Structures
                 }
 
                 // if field is enumerate => copy it's elements in the same way
-                if (finfo.FieldType.GetInterface("IEnumerable", true) != null)
+                if (finfo.FieldType.GetInterface("IEnumerable", true) != null && finfo.GetValue(this) != null)
                 {
                     IEnumerable ienum = (IEnumerable)finfo.GetValue(this);
 
@@ -793,12 +793,15 @@ namespace Structures
                     if (Listtype != null)
                     {
                         // Writing to list[j] in place relies on the copied list having the same
-                        // length and order as the source list.
+                        // length and order as the source list. A list that is not cloneable itself
+                        // is still the source's, so the copy gets a list of its own first.
                         IList list = (IList)finfo_clones[i].GetValue(cl);
+                        if (list == ienum)
+                            finfo_clones[i].SetValue(cl, list = (IList)Activator.CreateInstance(list.GetType(), ienum));
 
                         foreach (object element in ienum)
                         {
-                            if (element.GetType().GetInterface("ICloneable", true) != null)
+                            if (element != null && element.GetType().GetInterface("ICloneable", true) != null)
                             {
                                 ICloneable co = (ICloneable)element;
                                 list[j] = co.Clone();
@@ -809,11 +812,13 @@ namespace Structures
                     else if (Dictype != null)
                     {
                         IDictionary dict = (IDictionary)finfo_clones[i].GetValue(cl);
+                        if (dict == ienum)
+                            finfo_clones[i].SetValue(cl, dict = (IDictionary)Activator.CreateInstance(dict.GetType(), ienum));
 
                         j = 0;
-                        foreach (DictionaryEntry element in ienum)
+                        foreach (DictionaryEntry element in (IDictionary)ienum)
                         {
-                            if (element.Value.GetType().GetInterface("ICloneable", true) != null)
+                            if (element.Value != null && element.Value.GetType().GetInterface("ICloneable", true) != null)
                             {
                                 ICloneable co = (ICloneable)element.Value;
                                 dict[element.Key] = co.Clone();
