@@ -297,8 +297,8 @@ namespace Structures
             {
                 // Opening a Video here reads the real length. Duration is rounded up to whole
                 // seconds, so 12.2 s becomes 13 s.
-                Video tmp = new Video(FileName, false);
-                Duration = new TimeSpan(0, 0, (int)Math.Ceiling(tmp.Duration));
+                using (Video tmp = new Video(FileName, false))
+                    Duration = new TimeSpan(0, 0, (int)Math.Ceiling(tmp.Duration));
             }
             else
             {
@@ -524,6 +524,8 @@ namespace Structures
         public List<ContentInfo> ContentInfos = new List<ContentInfo>();
         public List<Layer> Layers = new List<Layer>();
 
+        private static XmlSerializer saveSerializer;
+
         public LogContentPlayed() : base("LogContentPlayed") { }
 
         /// <summary>
@@ -684,8 +686,10 @@ namespace Structures
                 File.Delete(LogTempFileName);
 
                 fs = File.OpenWrite(LogTempFileName);
-                XmlSerializer serializer = new XmlSerializer(this.GetType(), new Type[] { typeof(LogContentPlayedEntry) });
-                serializer.Serialize(fs, this);
+                // Built once: a serializer with extra types is not cached by the framework.
+                if (saveSerializer == null)
+                    saveSerializer = new XmlSerializer(this.GetType(), new Type[] { typeof(LogContentPlayedEntry) });
+                saveSerializer.Serialize(fs, this);
                 // The stream has to be closed before File.Move, or the temporary file would still
                 // be locked.
                 fs.Close();
@@ -864,7 +868,7 @@ namespace Structures
             Font font = null;
             try
             {
-                font = new Font(fontFamily, size, fontStyle);
+                font = new Font(fontFam, size, fontStyle);
             }
             catch (Exception ex)
             {
@@ -872,7 +876,7 @@ namespace Structures
                 // The fallback uses 14 points with the default style. If it fails too, the
                 // exception escapes.
                 if (font == null)
-                    font = new Font(fontFamily, 14);
+                    font = new Font(fontFam, 14);
             }
 
             return font;

@@ -46,7 +46,7 @@ namespace Structures
         /// Compares current object with another object.
         /// </summary>
         /// <param name="obj">Another object to compare to.</param>
-        /// <returns>-1 when the object is not a content info, otherwise 1</returns>
+        /// <returns>0 for this same object, -1 when the object is not a content info, otherwise 1</returns>
         public virtual int CompareTo(object obj)
         {
             // Null and objects that are not ContentInfo both become null here and take the -1
@@ -56,7 +56,7 @@ namespace Structures
             if (info == null)
                 return -1;
 
-            return 1;
+            return ReferenceEquals(this, info) ? 0 : 1;
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace Structures
         public override bool Equals(object obj)
         {
             // Equality follows CompareTo, so a derived type must return 0 from CompareTo for
-            // matching content; the base version never returns 0.
+            // matching content; the base version returns 0 only for the same object.
             return (this.CompareTo(obj) == 0);
         }
 

@@ -91,7 +91,7 @@ namespace Structures
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return LayerId.GetHashCode();
         }   
     }
 }

@@ -1,11 +1,12 @@
 // Stand-in for Microsoft.DirectX.AudioVideoPlayback, which can't be had here: Video reads a
 // file's length from its own RIFF AVI header and plays nothing.
+using System;
 using System.IO;
 using System.Text;
 
 namespace Microsoft.DirectX.AudioVideoPlayback
 {
-    public class Video
+    public class Video : IDisposable
     {
         /// <summary>
         /// Length in seconds: the main AVI header's total frames times its microseconds per frame.
@@ -26,6 +27,13 @@ namespace Microsoft.DirectX.AudioVideoPlayback
                 uint totalFrames = reader.ReadUInt32();
                 Duration = (double)totalFrames * microSecPerFrame / 1000000;
             }
+        }
+
+        /// <summary>
+        /// The file is closed once its header is read, so nothing is left to free.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         /// <summary>
