@@ -125,9 +125,12 @@ namespace WpfClient
 
                 foreach (string file in files)
                 {
-                    // A library that fails to load ends the loop, and the libraries after it are
-                    // not loaded.
-                    Assembly.LoadFile(file);
+                    // A library that fails to load is skipped, and the libraries after it still load.
+                    try
+                    {
+                        Assembly.LoadFile(file);
+                    }
+                    catch { }
                 }
 
             }
@@ -139,6 +142,9 @@ namespace WpfClient
             LoadConfig();       
         }
 
+        /// <summary>
+        /// A failure to write reaches the caller, since the previous file is already gone by then.
+        /// </summary>
         public void SaveConfig()
         {
             Stream stream = null;
@@ -154,7 +160,6 @@ namespace WpfClient
                 stream = File.OpenWrite(TransitionsConfig);
                 xml.Serialize(stream, this.Items);
             }
-            catch { }
             finally
             {
                 if (stream != null)
