@@ -623,8 +623,8 @@ namespace Structures
                     newContentIndexes[i] = -1;
                     // Every later slot gets its shift raised by one, so when the loop ends each
                     // surviving slot holds the number of removed slots in front of it.
-                    for (int currElemen = i + 1; currElemen < ContentInfos.Count; currElemen++)
-                        newContentIndexes[currElemen]++;
+                    for (int laterIndex = i + 1; laterIndex < ContentInfos.Count; laterIndex++)
+                        newContentIndexes[laterIndex]++;
                 }
             }
 
@@ -638,8 +638,8 @@ namespace Structures
                 if (!Entries.Any(entry => (entry as LogContentPlayedEntry).LayerIndex == i))
                 {
                     newLayerIndexes[i] = -1;
-                    for (int currElemen = i + 1; currElemen < Layers.Count; currElemen++)
-                        newLayerIndexes[currElemen]++;
+                    for (int laterIndex = i + 1; laterIndex < Layers.Count; laterIndex++)
+                        newLayerIndexes[laterIndex]++;
                 }
             }
 
@@ -819,7 +819,6 @@ namespace Structures
                         if (dict == ienum)
                             finfo_clones[i].SetValue(cl, dict = (IDictionary)Activator.CreateInstance(dict.GetType(), ienum));
 
-                        j = 0;
                         foreach (DictionaryEntry element in (IDictionary)ienum)
                         {
                             if (element.Value != null && element.Value.GetType().GetInterface("ICloneable", true) != null)
@@ -827,7 +826,6 @@ namespace Structures
                                 ICloneable co = (ICloneable)element.Value;
                                 dict[element.Key] = co.Clone();
                             }
-                            j++;
                         }
                     }
                 }
@@ -1041,18 +1039,18 @@ namespace Structures
             {
                 fs = File.OpenRead(fileName);
                 XmlSerializer serializer = new XmlSerializer(this.GetType(), new Type[] { typeof(VideoDeviceInfo), typeof(AudioDeviceInfo) });
-                ClientSynchroInfo cspinfo = (ClientSynchroInfo)serializer.Deserialize(XmlReader.Create(fs, new XmlReaderSettings { XmlResolver = null }));
+                ClientSynchroInfo csi = (ClientSynchroInfo)serializer.Deserialize(XmlReader.Create(fs, new XmlReaderSettings { XmlResolver = null }));
                 // Every serialized field is copied onto this instance, and the logs are replaced
                 // by the deserialized ones.
-                this.clientId = cspinfo.clientId;
-                this.IP = cspinfo.IP;
-                this.width = cspinfo.width;
-                this.height = cspinfo.height;
-                this.captureDevices = cspinfo.captureDevices;
-                this.existingFiles = cspinfo.existingFiles;
-                this.logContentPlayed = cspinfo.logContentPlayed;
-                this.logMonitorStatus = cspinfo.logMonitorStatus;
-                this.logErrors = cspinfo.logErrors;
+                this.clientId = csi.clientId;
+                this.IP = csi.IP;
+                this.width = csi.width;
+                this.height = csi.height;
+                this.captureDevices = csi.captureDevices;
+                this.existingFiles = csi.existingFiles;
+                this.logContentPlayed = csi.logContentPlayed;
+                this.logMonitorStatus = csi.logMonitorStatus;
+                this.logErrors = csi.logErrors;
             }
             finally
             {
@@ -1239,7 +1237,7 @@ namespace Structures
 
                 // load layer info if playinfo's layer with requested id is present in this.Layers
                 // remove element from list otherwise
-                List<int> removedIds = new List<int>();
+                List<int> keptIds = new List<int>();
                 // The loop index advances only when an item is kept, because RemoveAt moves the
                 // next item into position i.
                 for (int i = 0; i < tmp.Count; )
@@ -1251,9 +1249,9 @@ namespace Structures
                     }
                     else
                     {
-                        // This actually collects the ids that were kept. Any layer whose id is not
-                        // in this list gets its own layerplayinfo added by the loop below.
-                        removedIds.Add(tmp[i].LayerId);
+                        // Any layer whose id is not kept here gets its own layerplayinfo added by
+                        // the loop below.
+                        keptIds.Add(tmp[i].LayerId);
 
                         tmp[i].layer = filtered.First();
                         i++;
@@ -1262,8 +1260,8 @@ namespace Structures
 
                 foreach (Layer l in this.Layers)
                 {
-                    if (removedIds.Contains(l.LayerId)) { }
-                    else tmp.Add(l.layerplayinfo);
+                    if (!keptIds.Contains(l.LayerId))
+                        tmp.Add(l.layerplayinfo);
                 }
 
                 this.LayerPlayInfos = tmp;
