@@ -22,8 +22,7 @@ namespace WpfClient
                 {
                     // Built once and cached in a static field, so every instance shares it; the
                     // path always ends in a backslash, so a bare file name can be appended.
-                    string parh = Assembly.GetExecutingAssembly().Location;
-                    string dir = Path.GetDirectoryName(parh);
+                    string dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                     transitionsPath = dir + @"\Transitions\";
                 }
 

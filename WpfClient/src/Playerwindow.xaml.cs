@@ -183,7 +183,7 @@ namespace WpfClient {
 
         private void InitTransitionsConfig() {
             try {
-                allTransitions = new AllTransitions("Transitions.config");
+                allTransitions = new AllTransitions(AllTransitions.ConfigDefaultName);
                 allTransitions.LoadMinimalConfig();
             } catch (Exception e) {
                 ClientStatics.logErrors.Add("All transitions config could not be loaded", e);
@@ -198,11 +198,11 @@ namespace WpfClient {
             // ms; a start after 23:59:45 waits for the next day's.
             double interval = (new TimeSpan(0, 23, 59, 45) - DateTime.Now.TimeOfDay).TotalMilliseconds;
             restartTimer.Interval = interval > 0 ? interval : interval + TimeSpan.FromDays(1).TotalMilliseconds;
-            restartTimer.Elapsed += new System.Timers.ElapsedEventHandler(restartTimer_Tick);
+            restartTimer.Elapsed += new System.Timers.ElapsedEventHandler(restartTimer_Elapsed);
             restartTimer.Start();
         }
 
-        private void restartTimer_Tick(object sender, EventArgs e) {
+        private void restartTimer_Elapsed(object sender, EventArgs e) {
             ClientStatics.ClientRestart();
         }
 
@@ -335,8 +335,7 @@ namespace WpfClient {
             // detached panel.
             foreach (var dispatcher in dispatchers) {
                 dispatcher.Stop();
-                Action action = new Action(() => PlayerGrid.Children.Remove(dispatcher.Panel));
-                Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, action);
+                Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => PlayerGrid.Children.Remove(dispatcher.Panel)));
             }
             dispatchers.Clear();
         }
