@@ -27,7 +27,7 @@ namespace WpfClient
 
         protected override void CacheEntries()
         {
-            foreach (var timeZone in playinfos.TimeZoneInfos)
+            foreach (var timeZone in playInfo.TimeZoneInfos)
             {
                 ContentCaptureInfo info = timeZone.Contents.FirstOrDefault() as ContentCaptureInfo;
                 if (info == null)

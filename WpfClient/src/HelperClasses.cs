@@ -203,18 +203,18 @@ namespace WpfClient
 
                         file.Close();
 
-                        bool success = false;
+                        bool hashDiffers = false;
 
                         for (int i = 0; i < fileName.Length; i++)
                         {
                             if (fileName[i] != hash[i])
                             {
-                                success = true;
+                                hashDiffers = true;
                                 break;
                             }
                         }
 
-                        if (success)
+                        if (hashDiffers)
                         {
                             File.Delete(ClientStatics.UploadPath + "_" + sFileName);
 
@@ -233,7 +233,7 @@ namespace WpfClient
 
                         stream.Close();
 
-                        if(!success && ext == "ssi")
+                        if(!hashDiffers && ext == "ssi")
                             OnSsiReceived();
                         }
                     catch (Exception ex)

@@ -18,7 +18,7 @@ namespace WpfClient
         {
             get { return panel; }
         }
-        protected LayerPlayInfo playinfos;
+        protected LayerPlayInfo playInfo;
         protected Layer layer; 
         protected TransitionElement panel;
         protected Structures.TimeZoneInfo currentTimeZone;
@@ -94,7 +94,7 @@ namespace WpfClient
 
             panel = layer.Tag as TransitionElement;
             
-            playinfos = layer.layerplayinfo;
+            playInfo = layer.layerplayinfo;
 
             timer = new System.Timers.Timer();
             timer.Elapsed += new ElapsedEventHandler(timer_Elapsed);
@@ -104,7 +104,7 @@ namespace WpfClient
 
             CacheEntries();
 
-            ((DispatcherObject)panel).Dispatcher.Invoke(DispatcherPriority.Background, new Action(()
+            panel.Dispatcher.Invoke(DispatcherPriority.Background, new Action(()
                     =>
                 {
                     ClientStatics.PlayerWindow.Focus();
@@ -194,7 +194,7 @@ namespace WpfClient
          {
              Panel empty = GetEmptyContent() as Panel;
 
-             ((DispatcherObject)panel).Dispatcher.Invoke(DispatcherPriority.Background, new Action(()
+             panel.Dispatcher.Invoke(DispatcherPriority.Background, new Action(()
                  =>
              {
                  panel.Content = empty;
@@ -203,7 +203,7 @@ namespace WpfClient
 
         protected virtual void ChangeToNextContent(object next)
         {
-         ((DispatcherObject)panel).Dispatcher.Invoke(DispatcherPriority.Background, new Action(()
+         panel.Dispatcher.Invoke(DispatcherPriority.Background, new Action(()
                     =>
          {
              panel.Content = next;
@@ -243,7 +243,7 @@ namespace WpfClient
 
              if(NextPlaying != null && NextPlaying.ContentMovieInfo != null && NextPlaying.ContentMovieInfo.MovieType == MovieTypes.WebLink 
                  && !NextPlaying.ContentMovieInfo.FileName.StartsWith("template"))
-                 ((DispatcherObject)Panel).Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => 
+                 Panel.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => 
                      {
                          try
                          {

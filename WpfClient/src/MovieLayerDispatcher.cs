@@ -57,7 +57,7 @@ namespace WpfClient
             // The current slot is the first one whose range includes now at both ends; when slots
             // overlap, the earlier one in the list wins.
             var now = DateTime.Now.TimeOfDay;
-            var timeZone = playinfos.TimeZoneInfos.FirstOrDefault(i => i.TimeFrom <= now && i.TimeTo >= now);
+            var timeZone = playInfo.TimeZoneInfos.FirstOrDefault(i => i.TimeFrom <= now && i.TimeTo >= now);
             // if no entries found or time zone is empty check if timezone will start in the near future
             if (timeZone == null || timeZone.Contents.Count == 0)
             {
@@ -65,7 +65,7 @@ namespace WpfClient
                 timeZoneEntryIndex = -1;
                 // find timezone that starts the earliest in the future
                 var futureentries =
-                    playinfos.TimeZoneInfos.Where(i => i.TimeFrom > now && i.Contents.Count > 0);
+                    playInfo.TimeZoneInfos.Where(i => i.TimeFrom > now && i.Contents.Count > 0);
                 if (futureentries.Count() == 0)
                 {
                     // A null NextPlaying means no slot with content remains today.
@@ -99,7 +99,7 @@ namespace WpfClient
             // Each layer collects its own failures, so layers caching at the same time keep theirs.
             var nonCachedEntries = new List<KeyValuePair<Structures.TimeZoneInfo, ContentMovieInfo>>();
             CacheEntryState cacheState;
-            foreach (var timezone in playinfos.TimeZoneInfos)
+            foreach (var timezone in playInfo.TimeZoneInfos)
             {
                 foreach (ContentInfo item in timezone.Contents)
                 {
@@ -129,7 +129,7 @@ namespace WpfClient
             // Failed entries are removed only after all workers have finished, so no timezone's
             // Contents changes while it is being read.
             foreach (var nonCachedEntry in nonCachedEntries)
-                playinfos.TimeZoneInfos.First(timeZone => timeZone == nonCachedEntry.Key).Contents.Remove(nonCachedEntry.Value);
+                playInfo.TimeZoneInfos.First(timeZone => timeZone == nonCachedEntry.Key).Contents.Remove(nonCachedEntry.Value);
             Thread.Sleep(3000);
         }
 

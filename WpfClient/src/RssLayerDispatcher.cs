@@ -21,11 +21,11 @@ namespace WpfClient
         protected override void  GetNextPlayingContent()
         {
             TimeSpan now = DateTime.Now.TimeOfDay;
-            TimeZoneInfo firstRss = playinfos.TimeZoneInfos.FirstOrDefault(i => i.TimeFrom <= now && i.TimeTo >= now);
+            TimeZoneInfo firstRss = playInfo.TimeZoneInfos.FirstOrDefault(i => i.TimeFrom <= now && i.TimeTo >= now);
 
             if (firstRss == null || firstRss.Contents.Count == 0)
             {
-                IEnumerable<TimeZoneInfo> nexts = playinfos.TimeZoneInfos.Where(i => 
+                IEnumerable<TimeZoneInfo> nexts = playInfo.TimeZoneInfos.Where(i => 
                     i.TimeFrom > now && 
                     i.Contents.Count > 0);
 
@@ -61,7 +61,7 @@ namespace WpfClient
 
         protected override void CacheEntries()
         {
-            foreach (var timeZone in playinfos.TimeZoneInfos)
+            foreach (var timeZone in playInfo.TimeZoneInfos)
             {
                 panel.Dispatcher.Invoke(
                         DispatcherPriority.Background,
