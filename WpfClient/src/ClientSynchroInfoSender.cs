@@ -100,11 +100,9 @@ namespace WpfClient
                 networkStream.Write(sizeBytes, 0, 4);
                 byte[] buffer = new byte[256];
                 int read = 256;
-                int actualread = 0;
                 while (read == 256)
                 {
                     read = fileStream.Read(buffer, 0, read);
-                    actualread += read;
 
                     networkStream.Write(buffer, 0, read);
                 }
@@ -115,7 +113,7 @@ namespace WpfClient
 
                 networkStream.Close();
 
-                if (response != (byte)0)
+                if (response != 0)
                 {
                     return false;
                 }

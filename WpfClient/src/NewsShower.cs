@@ -53,11 +53,9 @@ namespace WpfClient
                 }
                 else
                 {
-                    Action action = null;
-
                     for (int i = 0; i < count; i++)
                     {
-                        panel.Dispatcher.Invoke(DispatcherPriority.Normal, action ?? (action = () => panel.Children[i].BeginAnimation(StackPanel.OpacityProperty, showTextAnimation)));
+                        panel.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => panel.Children[i].BeginAnimation(StackPanel.OpacityProperty, showTextAnimation)));
                         Thread.Sleep(200);
                     }
                 }
@@ -70,13 +68,10 @@ namespace WpfClient
             {
                 int count = PanelChildrenCount;
 
-                Action action = null;
-
                 for (int i = 0; i < count; i++)
                 {
                     panel.Dispatcher.Invoke(DispatcherPriority.Normal,
-                        action ??
-                        (action = () =>
+                        new Action(() =>
                         {
                             if (panel.Children.Count > i)
                                 panel.Children[i].BeginAnimation(StackPanel.OpacityProperty, hideTextAnimation, HandoffBehavior.Compose);
@@ -173,7 +168,6 @@ namespace WpfClient
 
         protected bool ChangeItem()
         {
-            Action action1 = null, action2 = null;
             lock (panel)
             {
                 if(PanelChildrenCount == 0)
@@ -182,11 +176,11 @@ namespace WpfClient
                     return false;
                 }
 
-                panel.Dispatcher.Invoke(DispatcherPriority.Background, action1 ?? (action1 = () => 
+                panel.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => 
                     { panel.Children[0].BeginAnimation(StackPanel.OpacityProperty, hideTextAnimation); }));
                 Thread.Sleep(500);
 
-                panel.Dispatcher.Invoke(DispatcherPriority.Background, action2 ?? (action2 = () => 
+                panel.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => 
                     { panel.Children[0].BeginAnimation(StackPanel.MarginProperty, removeFromSceneAnimation); }));
                 Thread.Sleep(500);
                 

@@ -45,7 +45,7 @@ namespace WpfClient
 
         protected override FrameworkElement CreateItem(string text)
         {
-            Label lb = new Label()
+            return new Label()
             {
                 Content = text,
                 FontSize = 26,
@@ -55,8 +55,6 @@ namespace WpfClient
                 Height = 40,
                 Opacity = 0
             };
-
-            return lb;
         }
     }
 }
