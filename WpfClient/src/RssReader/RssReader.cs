@@ -1,66 +1,91 @@
 using System;
-using System.Security;
-using System.Xml.Serialization;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Xml;
 
 namespace RssReader
 {
-    #region Datenstrukturen
+    [Serializable]
+    public class RssItems : List<RssItem>
+    {
+    }
+
+    public class RssReaderErrorEventArgs : EventArgs
+    {
+        public string Message { get; private set; }
+
+        public RssReaderErrorEventArgs(string message)
+        {
+            Message = message;
+        }
+    }
 
     /// <summary>
-    /// Every field is kept as the raw string from the feed; no date or number is parsed.
+    /// Reads RSS 2.0 feeds.
     /// </summary>
-    [Serializable]
-    public struct RssFeed
+    public class RssReader
     {
-        public string Title;
-        public string Description;
-        public string Link;
-        public string Language;                // Feed language (e.g. de-de, en-us)
-        public string Copyright;               // Copyright notice
-        public string Webmaster;               // Feed manager
         /// <summary>
-        /// The feed's own publication date string, not the time it was read.
+        /// Reads the feed at an http address or a file path. A feed that can't be read, or that has
+        /// no items, throws.
         /// </summary>
-        public string PubDate;                 // Pulication date
-        public string LastBuildDate;           // Last update
-        public string Category;                // Feed category
-        public string Generator;               // Feed generator
+        public RssFeed Retrieve(string url)
+        {
+            XmlDocument document = new XmlDocument { XmlResolver = null };
+            bool web = url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase);
+            using (Stream stream = web ? new WebClient().OpenRead(url) : File.OpenRead(url))
+                document.Load(XmlReader.Create(stream, new XmlReaderSettings { XmlResolver = null }));
+
+            XmlNode channel = document.SelectSingleNode("/rss/channel");
+            if (channel == null)
+                throw new InvalidDataException("Not an RSS feed: " + url);
+
+            RssFeed feed = new RssFeed
+            {
+                Title = Text(channel, "title"),
+                Description = Text(channel, "description"),
+                Link = Text(channel, "link"),
+                Language = Text(channel, "language"),
+                Copyright = Text(channel, "copyright"),
+                Webmaster = Text(channel, "webMaster"),
+                PubDate = Text(channel, "pubDate"),
+                LastBuildDate = Text(channel, "lastBuildDate"),
+                Category = Text(channel, "category"),
+                Generator = Text(channel, "generator"),
+                Ttl = Text(channel, "ttl"),
+                Rating = Text(channel, "rating"),
+                Skiphours = Text(channel, "skipHours"),
+                Skipdays = Text(channel, "skipDays"),
+                ManagingEditor = Text(channel, "managingEditor"),
+                Items = new RssItems()
+            };
+            foreach (XmlNode item in channel.SelectNodes("item"))
+            {
+                feed.Items.Add(new RssItem
+                {
+                    Title = Text(item, "title"),
+                    Description = Text(item, "description"),
+                    Link = Text(item, "link"),
+                    Author = Text(item, "author"),
+                    Comments = Text(item, "comments"),
+                    Pubdate = Text(item, "pubDate"),
+                    Guid = Text(item, "guid")
+                });
+            }
+            if (feed.Items.Count == 0)
+                throw new InvalidDataException("The feed has no items: " + url);
+
+            return feed;
+        }
+
         /// <summary>
-        /// Time to live: the number of minutes the feed may be cached, as text.
+        /// The text of a child element, empty where it is missing.
         /// </summary>
-        public string Ttl;
-        public string Rating;                  // PICS-Rating
-        public string Skiphours;               // Hours when the feed won't be updated
-        public string Skipdays;                // Days when the feed won't be updated
-        public string ManagingEditor;
-        /// <summary>
-        /// RssItems is the collection of items in this feed.
-        /// </summary>
-        public RssItems Items;                 // Instance of the RssFeedItem array containing the feed items
-        /// <summary>
-        /// Set when reading fails; the other fields may then be empty.
-        /// </summary>
-        public string ErrorMessage;            // shows occured Error Message
+        private static string Text(XmlNode parent, string name)
+        {
+            XmlNode node = parent.SelectSingleNode(name);
+            return node == null ? string.Empty : node.InnerText;
+        }
     }
-
-    [Serializable]
-    public struct RssItem
-    {
-        public string Title;
-        public string Description;
-        public string Link;
-        public string Author;
-        public string Comments;
-        /// <summary>
-        /// Stored unparsed in RFC 822 form.
-        /// </summary>
-        public string Pubdate;         // RFC 822,RFC 1123,Mon, 08 Nov 2004 14:45:00 +0100
-        public string Guid;
-    }
-
-    #endregion
-
-    #region delegaten
-    public delegate void RssReaderErrorEventHandler(object sender, RssReaderErrorEventArgs e);
-    #endregion
 }
